@@ -1164,19 +1164,19 @@ namespace GardeLia
             curiface = udm.LoadIface();
             udm.CheckNewModules(curiface);
 
-            // The splash is shown modally before the first screen state is set.
-            SplashForm splash = new SplashForm();
-            splash.ShowDialog();
-
             // A value of 100 from LoadIface sends the user to the interface picker with English
             // (0) preselected. Any other value is used directly as the interface index.
+            state = States.lang;
             if (curiface == 100)
             {
                 curiface = 0;
                 state = States.interlang;
-                return;
             }
-            state = States.lang;
+
+            // The splash is shown modally after the first screen state is set, since Mono paints
+            // the form while it shows.
+            SplashForm splash = new SplashForm();
+            splash.ShowDialog();
         }
 
         private void DrawPlay(PaintEventArgs e)
@@ -1227,9 +1227,8 @@ namespace GardeLia
         /// <summary>
         /// Breaks text into lines no wider than 140 px. Each line starts as the next 20 characters,
         /// is shortened until it fits, then is cut back to the last space, hyphen or comma, which
-        /// stays at the end of the line. With no such character the line is a single character. It
-        /// reads word[start + 20], so any remainder wider than 140 px is taken to be over 20
-        /// characters long.
+        /// stays at the end of the line. With no such character the line is a single character. A
+        /// remainder shorter than 20 characters starts as the whole remainder.
         /// </summary>
         private String[] SplitString(string word, Graphics g, Font font)
         {
@@ -1237,7 +1236,7 @@ namespace GardeLia
             int start = 0;
             while (g.MeasureString(word.Substring(start, word.Length - start), font).Width > 140)
             {
-                int pos = 20;
+                int pos = Math.Min(20, word.Length - start);
                 while (g.MeasureString(word.Substring(start, pos), font).Width > 140)
                 {
                     pos--;
@@ -1355,7 +1354,7 @@ namespace GardeLia
                     // target language, e.g. English interface, phrase index 3, FORLANG 3 gives
                     // indexes[0, 3] = 3 and "esp-04.mp5".
                     stream = FSOUND_Stream_Open(System.Text.Encoding.UTF8.GetBytes
-                                            (DIR + files[curpos + woff, indexes[curiface, FORLANG]]), 0x00000000, 0, 0);
+                                            (DIR + files[curpos + woff, indexes[curiface, FORLANG]] + "\0"), 0x00000000, 0, 0);
 
                 }
                 else
@@ -1363,7 +1362,7 @@ namespace GardeLia
                     // A pack phrase carries its own sound file name, resolved under DIR.
                     String fn = ((DataItem)curpSet.data[curpos + woff]).snd;
                     stream = FSOUND_Stream_Open(System.Text.Encoding.UTF8.GetBytes
-                                                 (DIR + fn), 0x00000000, 0, 0);
+                                                 (DIR + fn + "\0"), 0x00000000, 0, 0);
                 }
                 // Channel -1 lets FMOD pick any free channel.
                 FSOUND_Stream_Play(-1, stream);
