@@ -1,6 +1,8 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Xunit;
 
@@ -41,6 +43,28 @@ namespace GardeLia
         public String State
         {
             get { return Get<Object>("state").ToString(); }
+        }
+
+        /// <summary>
+        /// The phrase list's scroll offset and cursor row: woff, curpos.
+        /// </summary>
+        public int[] Row
+        {
+            get { return new int[] { Get<int>("woff"), Get<int>("curpos") }; }
+        }
+
+        /// <summary>
+        /// The file name of the last sound stream, which the sound stand-in keeps as its handle.
+        /// </summary>
+        public String Sound
+        {
+            get { return Marshal.PtrToStringAnsi(Get<IntPtr>("stream")); }
+        }
+
+        public String[] SplitString(String word, Graphics g, Font font)
+        {
+            MethodInfo split = typeof(MenuForm).GetMethod("SplitString", BindingFlags.NonPublic | BindingFlags.Instance);
+            return (String[])split.Invoke(this, new Object[] { word, g, font });
         }
     }
 
