@@ -20,17 +20,7 @@ namespace GardeLia
         }
 
         [Fact]
-        public void PacksAreTryAndBuyWithoutAModule()
-        {
-            TestForm form = Start(0);
-
-            form.Press(Keys.Enter);
-
-            Assert.Equal(new Object[] { "Try", "Buy" }, form.Get<ArrayList>("packs").ToArray());
-        }
-
-        [Fact]
-        public void PacksComeInCatalogueOrderThenBuy()
+        public void PacksAreTryOrTheModulesInCatalogueOrderThenBuy()
         {
             WriteModule("eating.mod", "0|1\nEating Out|Au Restaurant\nThe bill|L'addition|fr-e01.mp5\n");
             WriteModule("holiday.mod", "0|1\nHoliday Phrases|En Vacances\nThe beach|La plage|fr-h01.mp5\n");
@@ -42,7 +32,10 @@ namespace GardeLia
                 sets.Reverse();
             }
 
-            form.Press(Keys.Enter);
+            form.Press(Keys.Down, Keys.Enter);
+            Assert.Equal(new Object[] { "Try", "Buy" }, form.Get<ArrayList>("packs").ToArray());
+
+            form.Press(Keys.F2, Keys.Up, Keys.Enter);
             Assert.Equal(new Object[] { "Holiday Phrases", "Eating Out", "Buy" }, form.Get<ArrayList>("packs").ToArray());
 
             form.Press(Keys.Down, Keys.Enter);
