@@ -19,12 +19,12 @@ namespace GardeLia
         /// </summary>
         public ArrayList phSetsArr;
 
+        /// <summary>
+        /// Creates DIR when it is missing.
+        /// </summary>
         public UpdateManager()
         {
-            if (!Directory.Exists(DIR))
-            {
-                Directory.CreateDirectory(DIR);
-            }
+            Directory.CreateDirectory(DIR);
         }
 
         /// <summary>
