@@ -202,6 +202,8 @@ namespace GardeLia
                             IntPtr pProcessAttributes, IntPtr pThreadAttributes, int bInheritsHandle,
                             int dwCreationFlags, IntPtr pEnvironment, IntPtr pCurrentDir,
                             byte[] bArray, ref ProcessInfo oProc);
+        [DllImport("coredll.Dll")]
+        private static extern int CloseHandle(IntPtr hObject);
 
 
         [DllImport("drawtext.dll")]
@@ -218,6 +220,8 @@ namespace GardeLia
         public static extern int FSOUND_GetError();
         [DllImport("fmodce.dll")]
         public static extern bool FSOUND_Init(int mixrate, int maxsoftwarechannels, uint flags);
+        [DllImport("fmodce.dll")]
+        public static extern void FSOUND_Close();
 
         [DllImport("fmodce.dll")]
         public static extern IntPtr FSOUND_Stream_Open(byte[] name_or_data, uint mode, int offset, int length);
@@ -269,7 +273,7 @@ namespace GardeLia
             gr = Graphics.FromImage(b);
 
             ticks = Environment.TickCount;
-            // A zero handle. The first FSOUND_Stream_Close in PlayCurWord receives it.
+            // A zero handle. The first FSOUND_Stream_Close, in PlayCurWord or on closing, receives it.
             stream = new System.IntPtr();
 
             InitializeComponent();
@@ -583,6 +587,8 @@ namespace GardeLia
                                   IntPtr.Zero,          //current directory.
                                   bArray,       //starup info.
                                   ref pInfo);             //process info.
+            CloseHandle(pInfo.hProcess);
+            CloseHandle(pInfo.hThread);
             this.Close(); ;
             return bRet;
         }
@@ -1270,6 +1276,7 @@ namespace GardeLia
             {
                 g.DrawString(sw[i], font, brush, ClientSize.Width / 2 - g.MeasureString(sw[i], font).Width / 2 - 7, ypos - ((length) * 10 * (1 - ((float)i / length) * 2)));
             }
+            brush.Dispose();
         }
 
         /// <summary>
@@ -1328,7 +1335,7 @@ namespace GardeLia
 
             Rectangle rectDest = new Rectangle(0, 0, ClientSize.Width, ClientSize.Height);
             g.DrawImage(b, rectDest, rectDest, gu);
-
+            font.Dispose();
         }
 
         private void PlayCurWord()
@@ -1336,10 +1343,11 @@ namespace GardeLia
             cp = FSOUND_GetChannelsPlaying();
 
             // FMOD is initialised on every play, at 11025 Hz with 2 software channels. A failed
-            // init closes the form.
+            // init closes the form and plays nothing.
             if (!FSOUND_Init(11025, 2, 0))
             {
                 Close();
+                return;
             }
 
             // Retries up to 100 times, 30 ms apart (about 3 s at most), until one more channel is
@@ -1441,6 +1449,8 @@ namespace GardeLia
 
 
             g.DrawImage(b, r, r, gunit);
+            brush.Dispose();
+            font.Dispose();
         }
 
         private void DrawLangs(Graphics g)
@@ -1522,6 +1532,7 @@ namespace GardeLia
                 // The last entry, Buy, is drawn in red.
                 if (i + wpoff == size - 1)
                 {
+                    brush.Dispose();
                     brush = new SolidBrush(Color.Red);
                 }
                 gr.DrawString(colName, font, brush, 29, 38 + 17 * i);
@@ -1749,7 +1760,8 @@ namespace GardeLia
 
         private void MenuForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-
+            FSOUND_Stream_Close(stream);
+            FSOUND_Close();
         }
         #endregion UI events
         /// <summary>

@@ -1,6 +1,7 @@
 /*
- * Stand-in for CreateProcess in the phone's coredll.Dll, loaded by Mono as libcoredll.Dll.so.
- * It starts no browser: it prints the image and command line on stdout and reports success.
+ * Stand-in for CreateProcess and CloseHandle in the phone's coredll.Dll, loaded by Mono as
+ * libcoredll.Dll.so. It starts no browser: it prints the image and command line on stdout and
+ * reports success, leaving the process info empty, so there is no handle to close.
  */
 #include <stdio.h>
 
@@ -11,4 +12,9 @@ int CreateProcess(const char *image, const char *cmdline, void *process_attribut
     printf("CreateProcess %s %s\n", image, cmdline);
     fflush(stdout);
     return 1;
+}
+
+int CloseHandle(void *handle)
+{
+    return handle != NULL;
 }

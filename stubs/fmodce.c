@@ -16,6 +16,11 @@ int FSOUND_Init(int mixrate, int maxsoftwarechannels, unsigned int flags)
     return 1;
 }
 
+void FSOUND_Close(void)
+{
+    playing = NULL;
+}
+
 char *FSOUND_Stream_Open(const char *name_or_data, unsigned int mode, int offset, int length)
 {
     return strdup(name_or_data);
