@@ -1336,6 +1336,7 @@ namespace GardeLia
             Rectangle rectDest = new Rectangle(0, 0, ClientSize.Width, ClientSize.Height);
             g.DrawImage(b, rectDest, rectDest, gu);
             font.Dispose();
+            imageAttr.Dispose();
         }
 
         private void PlayCurWord()
@@ -1451,6 +1452,7 @@ namespace GardeLia
             g.DrawImage(b, r, r, gunit);
             brush.Dispose();
             font.Dispose();
+            imageAttr.Dispose();
         }
 
         private void DrawLangs(Graphics g)
