@@ -332,7 +332,7 @@ namespace GardeLia
                     Repaint();
                     break;
                 case 5:
-                    this.Close(); ;
+                    this.Close();
                     break;
             }
         }
@@ -576,7 +576,7 @@ namespace GardeLia
             ProcessInfo pInfo = new ProcessInfo();
             int bRet = 0;
             // 128 bytes are passed as the startup info block.
-            byte[] bArray = new byte[1 * 128];
+            byte[] bArray = new byte[128];
             bRet = CreateProcess("\\Windows\\iexplore.exe", //application name.
                                   urls[curiface],             //command line arguments.
                                   IntPtr.Zero,          //process attributes.
@@ -589,7 +589,7 @@ namespace GardeLia
                                   ref pInfo);             //process info.
             CloseHandle(pInfo.hProcess);
             CloseHandle(pInfo.hThread);
-            this.Close(); ;
+            this.Close();
             return bRet;
         }
 
@@ -610,8 +610,6 @@ namespace GardeLia
             // reset instead of returning.
             if (working == 1) return;
             working = 1;
-
-            Rectangle rc = new Rectangle(4, 105, 77, 90);
 
             switch (e.KeyCode)
             {
@@ -723,7 +721,7 @@ namespace GardeLia
 
                         if (state == States.exiting)
                         {
-                            this.Close(); ;
+                            this.Close();
                         }
                         else if (state == States.upgrade)
                         {
@@ -1269,7 +1267,7 @@ namespace GardeLia
         private void PrintOut(String[] sw, Graphics g, Font font, int ypos)
         {
 
-            Brush brush = new SolidBrush(Color.White); ;
+            Brush brush = new SolidBrush(Color.White);
 
             int length = sw.Length;
             for (int i = 0; i < length; i++)
@@ -1285,9 +1283,8 @@ namespace GardeLia
         private void PrintOutG(String sw, Graphics g, Font font, int ypos)
         {
 
-            Brush brush = new SolidBrush(Color.White); ;
+            Brush brush = new SolidBrush(Color.White);
 
-            int length = sw.Length;
             g.DrawString(sw, font, brush, ClientSize.Width / 2 - g.MeasureString(sw, font).Width / 2, ypos);
         }
 
@@ -1467,7 +1464,7 @@ namespace GardeLia
 
             Rectangle r = new Rectangle(0, 0, menuim[curiface].Width, menuim[curiface].Height);
 
-            Brush brush = new SolidBrush(Color.White); ;
+            Brush brush = new SolidBrush(Color.White);
             Font font = new Font(FontFamily.GenericSansSerif, 10, FontStyle.Bold);
 
 
@@ -1493,7 +1490,7 @@ namespace GardeLia
 
         private void DrawPacks(Graphics g)
         {
-            Brush brush = new SolidBrush(Color.White); ;
+            Brush brush = new SolidBrush(Color.White);
 
             Rectangle destRect = new Rectangle(0, 0, ClientSize.Width, ClientSize.Height);
             GraphicsUnit gunit = GraphicsUnit.Pixel;
@@ -1548,7 +1545,7 @@ namespace GardeLia
 
         private void DrawIfaces(Graphics g)
         {
-            Brush brush = new SolidBrush(Color.White); ;
+            Brush brush = new SolidBrush(Color.White);
 
             Rectangle destRect = new Rectangle(0, 0, ClientSize.Width, ClientSize.Height);
             GraphicsUnit gunit = GraphicsUnit.Pixel;
