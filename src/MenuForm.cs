@@ -1782,11 +1782,11 @@ namespace GardeLia
         /// </summary>
         private class CMySort : System.Collections.IComparer
         {
-            private int intCompType;
+            private int iface;
 
-            public CMySort(int sortOrder)
+            public CMySort(int iface)
             {
-                intCompType = sortOrder;
+                this.iface = iface;
             }
 
             /// <summary>
@@ -1797,9 +1797,9 @@ namespace GardeLia
             /// </summary>
             public int Compare(object x, object y)
             {
-                String[] sttr = {"Popular Phrases 1 Popular Phrases 2 Popular Phrases 3 HOLIDAY PHRASES Holiday Phrases Eating Out CHAT UP LINES Chat Up Lines COOL LINGO & SWEAR WORDS Cool Lingo ",
+                String[] catalogues = {"Popular Phrases 1 Popular Phrases 2 Popular Phrases 3 HOLIDAY PHRASES Holiday Phrases Eating Out CHAT UP LINES Chat Up Lines COOL LINGO & SWEAR WORDS Cool Lingo ",
                              "Expressions Populaires 1 Expressions Populaires 2 Expressions Populaires 3 En Vacances Au Restaurant La Drague Familiarités et Grossièretés"};
-                String str = sttr[intCompType];
+                String str = catalogues[iface];
                 int ix = str.IndexOf((String)x);
                 int iy = str.IndexOf((String)y);
 
