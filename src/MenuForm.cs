@@ -122,7 +122,7 @@ namespace GardeLia
 								   { "Traduire", "Écouter", "Les Langues", "Aide", "À Propos De", "Quitter", "Acheter" } 
 								 };
 
-        private String[,] smt = {
+        private String[,] trytext = {
 				   { "Try" },
 				   { "Essayez" }
 			     };
@@ -359,7 +359,7 @@ namespace GardeLia
             {
                 // With no sets for this language, this single entry stands for the built-in phrase
                 // list. Other code recognises it by reference.
-                packs.Add(smt[curiface, 0]);
+                packs.Add(trytext[curiface, 0]);
             }
 
             packs.Sort(0, packs.Count, new CMySort(curiface));
@@ -377,7 +377,7 @@ namespace GardeLia
             // packs holds objects, so == here compares references. It matches only the very string
             // instance InitPacks added for the built-in list; a name with the same text built at
             // run time does not match.
-            if (packs[curpack] == smt[curiface, 0])
+            if (packs[curpack] == trytext[curiface, 0])
             {
                 if (curpos < SCREENWORDS - 1)
                 {
@@ -902,7 +902,7 @@ namespace GardeLia
                             {
                                 // Moving up from the first phrase wraps to the last one. For the
                                 // built-in list that is woff 7, curpos 8 (index 15).
-                                if (packs[curpack] == smt[curiface, 0])
+                                if (packs[curpack] == trytext[curiface, 0])
                                 {
                                     curpos = SCREENWORDS - 1;
                                     woff = WORDNUM - SCREENWORDS;
@@ -983,7 +983,7 @@ namespace GardeLia
 
                         if (state == States.play || state == States.words)
                         {
-                            if (packs[curpack] == smt[curiface, 0])
+                            if (packs[curpack] == trytext[curiface, 0])
                             {
                                 if (curpos != 0 || woff != 0)
                                 {
@@ -1040,7 +1040,7 @@ namespace GardeLia
                     {
                         if (state == States.play || state == States.words)
                         {
-                            if (packs[curpack] == smt[curiface, 0])
+                            if (packs[curpack] == trytext[curiface, 0])
                             {
                                 if (curpos != SCREENWORDS || woff != WORDNUM - SCREENWORDS)
                                 {
@@ -1116,7 +1116,7 @@ namespace GardeLia
                     {
                         if (state == States.play || state == States.words)
                         {
-                            if (packs[curpack] == smt[curiface, 0])
+                            if (packs[curpack] == trytext[curiface, 0])
                             {
                                 if (curpos != SCREENWORDS || woff != WORDNUM - SCREENWORDS)
                                 {
@@ -1309,7 +1309,7 @@ namespace GardeLia
 
 
             String str;
-            if (packs[curpack] == smt[curiface, 0])
+            if (packs[curpack] == trytext[curiface, 0])
             {
                 str = words[woff + curpos, indexes[curiface, 0]];
                 String[] strspl0 = SplitString(str, gr, font);
@@ -1354,7 +1354,7 @@ namespace GardeLia
             for (int i = 0; (FSOUND_GetChannelsPlaying() < (cp + 1)) && i < 100; i++)
             {
                 FSOUND_Stream_Close(stream);
-                if (packs[curpack] == smt[curiface, 0])
+                if (packs[curpack] == trytext[curiface, 0])
                 {
                     // A built-in phrase uses the same row as the words table and the column of the
                     // target language, e.g. English interface, phrase index 3, FORLANG 3 gives
@@ -1401,7 +1401,7 @@ namespace GardeLia
             Brush brush = new SolidBrush(Color.White);
 
             String str;
-            if (packs[curpack] == smt[curiface, 0])
+            if (packs[curpack] == trytext[curiface, 0])
             {
                 for (int i = 0; i < SCREENWORDS; i++)
                 {
